@@ -121,6 +121,46 @@ namespace ParameterSliders
         }
 
         /// <summary>
+        /// Creates list of suitable parameters.
+        /// </summary>
+        private void makeParameters(UpdateReporter ur)
+        {
+            // Only editable numeric parameters of allowed types get a slider; graphics-group ones
+            // are left out. Dedupe by id so a parameter already in the list is not added twice.
+            foreach (Parameter param in f.Parameters)
+            {
+                if (Machinary.Instance.allowedTypes.Contains(param.Definition.ParameterType)
+                    && !param.IsReadOnly
+                    && !param.Definition.IsReadOnly
+                    && !param.Definition.ParameterGroup.Equals(BuiltInParameterGroup.PG_GRAPHICS)
+                    && !paramList.Any(p => p.Id.IntegerValue == param.Id.IntegerValue))
+                {
+                    paramList.Add(param);
+                }
+            }
+            // Drops parameters kept from an earlier run that are no longer on the element.
+            paramList = paramList.Where(p => f.Parameters.Cast<Parameter>()
+                .Any(param => param.Id.IntegerValue == p.Id.IntegerValue)).ToList();
+
+            // Keep existing entries for parameters still present; only the others get new entries.
+            docEntries = paramList.Select(p => docEntries.FirstOrDefault(pe => pe.P == p)
+                ?? new DocumentParameterEntry(p, window, ur)).ToList();
+
+            // Rows are rebuilt from scratch, one row an entry in the order of docEntries.
+            grid.Children.Clear();
+            grid.RowDefinitions.Clear();
+            foreach (DocumentParameterEntry pe in docEntries)
+            {
+                grid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
+                foreach (UIElement c in new UIElement[] { pe.Label, pe.Min, pe.Slider, pe.Max })
+                {
+                    Grid.SetRow(c, grid.RowDefinitions.Count - 1);
+                    grid.Children.Add(c);
+                }
+            }
+        }
+
+        /// <summary>
         /// Should be called whenever a document is reloaded
         /// </summary>
         public void Update(Document doc)
