@@ -119,12 +119,13 @@ namespace ParameterSliders
 				trans.Commit();
 				UIDocument uiDoc = new UIDocument(doc);
 				uiDoc.RefreshActiveView();
-				// A request is removed only after Commit returns. After an exception it stays
-				// queued and is retried on the next Step.
+				// A request is removed once Commit returns. After an exception it is dropped too,
+				// so a value that cannot be set does not block the queue.
 				requested.Remove(pe);
 			}
 			catch ( Exception e )
 			{
+				requested.Remove(pe);
 				trans.RollBack();
 				pe.SetError(e.Message);
 			}

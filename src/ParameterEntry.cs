@@ -340,8 +340,10 @@ namespace ParameterSliders {
         /// args.
         /// </summary>
         protected void validateSlider() {
-            // Only the value is clamped here. slider.Minimum and slider.Maximum keep the values
-            // set in makeSlider.
+            // The slider range follows the bounds here too, since Update skips updateBar while an
+            // error is shown and updateBar skips an empty range.
+            this.slider.Minimum = this.min;
+            this.slider.Maximum = this.max;
             if (this.slider.Value < this.min) {
                 this.slider.Value = min;
             }

@@ -116,12 +116,13 @@ namespace ParameterSliders
 				uiDoc.RefreshActiveView();
 				trans.Commit();
 				// A rollback chosen by FailureProc makes Commit return instead of throw, so that
-				// request is removed too. After an exception the value stays queued and the next
-				// Step tries it again.
+				// request is removed too. After an exception the value is dropped as well, so it
+				// does not block the queue.
 				requested.Remove(pe);
 			}
 			catch ( Exception e )
 			{
+				requested.Remove(pe);
 				trans.RollBack();
 				pe.SetError(e.Message);
 			}

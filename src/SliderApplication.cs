@@ -14,6 +14,9 @@ namespace ParameterSliders {
     public class SliderApplication : IExternalApplication, IExternalCommand {
         private UIApplication app;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public Result OnStartup(UIControlledApplication application) {
             // Closes the window before the host application shuts down.
             application.ApplicationClosing += new EventHandler<Autodesk.Revit.UI.Events.ApplicationClosingEventArgs>(this.AppClosing);
@@ -32,12 +35,16 @@ namespace ParameterSliders {
             // Add an image to the button.
             System.Drawing.Icon icon = ParameterSliders.Properties.Resources.Icon;
             // The icon is turned into a GDI bitmap and then into a WPF BitmapSource, which the
-            // ribbon image requires.
+            // ribbon image requires. The BitmapSource keeps its own copy, so the GDI handle and
+            // the bitmap are released after.
             System.Drawing.Bitmap bitmap = System.Drawing.Bitmap.FromHicon(icon.Handle);
-            pb.LargeImage = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(),
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            pb.LargeImage = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                 IntPtr.Zero,
                 System.Windows.Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            bitmap.Dispose();
 
             // Creates the window at startup so that Execute and shutdown always reach the same
             // single instance.
@@ -74,10 +81,10 @@ namespace ParameterSliders {
             // second window.
             if (!window.IsVisible) {
                 window.NoDocument();
-                // Takes the first process named Revit as owner, so the floating window stays over
-                // the main window. This throws if no such process is found.
-                Process[] myProcess = Process.GetProcessesByName(@"Revit");
-                IntPtr revit = myProcess[0].MainWindowHandle;
+                // Takes the main window of the Revit process this runs in as owner, so the floating
+                // window stays over it.
+                Process myProcess = Process.GetCurrentProcess();
+                IntPtr revit = myProcess.MainWindowHandle;
                 WindowInteropHelper helper = new WindowInteropHelper(window);
                 helper.Owner = revit;
                 window.Show();
