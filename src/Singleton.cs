@@ -25,17 +25,9 @@ namespace ParameterSliders {
             // the inner check stops two threads that both passed the first check from each
             // creating one.
             if (s_m_Instance == null) {
-                bool lockWasTaken = false;
-                try {
-                    // The ref overload sets lockWasTaken only when the lock is acquired, so the
-                    // finally block releases the lock only if it was actually taken.
-                    System.Threading.Monitor.Enter(s_m_lockObj, ref lockWasTaken);
+                lock (s_m_lockObj) {
                     if (s_m_Instance == null) {
                         s_m_Instance = new T();
-                    }
-                } finally {
-                    if (lockWasTaken) {
-                        System.Threading.Monitor.Exit(s_m_lockObj);
                     }
                 }
             }
