@@ -256,7 +256,7 @@ namespace ParameterSliders {
 
         private void maxBox_KeyDown(object sender, KeyEventArgs e) {
             // Enter commits the edit through the same path used when focus is lost.
-            if (e.Key == Key.Return || e.Key == Key.Return) {
+            if (e.Key == Key.Return) {
                 this.maxBox_Done(sender, e);
             }
             // Escape restores the last accepted bound and the read-only style. The edit is
@@ -268,7 +268,7 @@ namespace ParameterSliders {
         }
 
         private void minBox_KeyDown(object sender, KeyEventArgs e) {
-            if (e.Key == Key.Return || e.Key == Key.Return) {
+            if (e.Key == Key.Return) {
                 this.minBox_Done(sender, e);
             }
             if (e.Key == Key.Escape) {
