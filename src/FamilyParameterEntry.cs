@@ -111,7 +111,7 @@ namespace ParameterSliders
                 }
                 else if (p.StorageType.Equals(StorageType.Double))
                 {
-                    value = (double)this.fm.CurrentType.AsDouble(p).Value;
+                    value = this.fm.CurrentType.AsDouble(p).Value;
                 }
                 // update tooltip accordingly
                 if (p.Definition.ParameterType.Equals(ParameterType.Integer))

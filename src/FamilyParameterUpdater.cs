@@ -93,7 +93,7 @@ namespace ParameterSliders
 		{
 			if ( requested == null || requested.Count == 0 )
 				return;
-			FamilyParameterEntry pe = requested.Keys.ElementAt<FamilyParameterEntry>(0);
+			FamilyParameterEntry pe = requested.Keys.ElementAt(0);
 			// Values for formula-driven or read-only parameters, or for a family without a current
 			// type, are discarded.
 			if (  pe.FM.CurrentType == null || pe == null || pe.P == null || pe.P.IsReadOnly || pe.P.IsDeterminedByFormula )

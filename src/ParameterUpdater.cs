@@ -92,7 +92,7 @@ namespace ParameterSliders
 				return;
 			// Dictionary enumeration order is not promised, so different sliders are not applied
 			// in request order.
-			DocumentParameterEntry pe = requested.Keys.ElementAt<DocumentParameterEntry>(0);
+			DocumentParameterEntry pe = requested.Keys.ElementAt(0);
 			// Requests that can no longer be written are dropped, not retried.
 			if (  pe == null || pe.P == null || pe.P.Element == null || pe.P.Element.Document != doc || doc.GetElement(pe.P.Id) == null || !pe.P.Element.Document.Equals(doc) || pe.P.Definition.IsReadOnly || pe.P.IsReadOnly )
 			{ 

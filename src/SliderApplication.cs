@@ -19,7 +19,7 @@ namespace ParameterSliders {
 
         public Result OnStartup(UIControlledApplication application) {
             // Closes the window before the host application shuts down.
-            application.ApplicationClosing += new EventHandler<Autodesk.Revit.UI.Events.ApplicationClosingEventArgs>(this.AppClosing);
+            application.ApplicationClosing += this.AppClosing;
 
             RibbonPanel panel = application.CreateRibbonPanel(@"Sliders");
             // The last argument is the class the button runs, which is this class acting as
@@ -83,10 +83,8 @@ namespace ParameterSliders {
                 window.NoDocument();
                 // Takes the main window of the Revit process this runs in as owner, so the floating
                 // window stays over it.
-                Process myProcess = Process.GetCurrentProcess();
-                IntPtr revit = myProcess.MainWindowHandle;
                 WindowInteropHelper helper = new WindowInteropHelper(window);
-                helper.Owner = revit;
+                helper.Owner = Process.GetCurrentProcess().MainWindowHandle;
                 window.Show();
             }
             return Result.Succeeded;
