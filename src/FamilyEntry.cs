@@ -11,7 +11,7 @@ namespace ParameterSliders
     /// This class encapsulates a Family's group of parameters, and their links to
     /// this family instance (if any).
     /// </summary>
-    partial class FamilyEntry
+    class FamilyEntry
     {
         //the family instnace
         private Element f;

@@ -282,13 +282,11 @@ namespace ParameterSliders
 
     }
 
-    #region New
     /// <summary>
     /// A delegate that is used to push updates to main modal window
     /// </summary>
     /// <param name="pe">Entry that changed</param>
     public delegate void UpdateReporter(DocumentParameterEntry pe);
-    #endregion New
 
     /// <summary>
     /// A delegate that is used to push family parameter updates to main modal window
@@ -467,17 +465,15 @@ namespace ParameterSliders
 
         public void Update(Document doc)
         {
+            // The family manager is re-read from the document so filtering and refresh use the
+            // family's current state.
+            fm = doc.FamilyManager;
+            makeParameters(ur);
+            // Each kept or new entry refreshes its own values after the row list has been
+            // rebuilt.
+            foreach (FamilyParameterEntry fpe in paramEntries)
             {
-                // The family manager is re-read from the document so filtering and refresh use the
-                // family's current state.
-                fm = doc.FamilyManager;
-                makeParameters(ur);
-                // Each kept or new entry refreshes its own values after the row list has been
-                // rebuilt.
-                foreach (FamilyParameterEntry fpe in paramEntries)
-                {
-                    fpe.Update();
-                }
+                fpe.Update();
             }
         }
 
