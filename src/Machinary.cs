@@ -52,7 +52,7 @@ namespace ParameterSliders
             }
         }
 
-        public static bool InstanceYet
+        public static bool NoInstanceYet
         {
             get
             {
