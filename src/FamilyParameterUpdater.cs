@@ -119,15 +119,17 @@ namespace ParameterSliders
 				trans.Commit();
 				UIDocument uiDoc = new UIDocument(doc);
 				uiDoc.RefreshActiveView();
-				// A request is removed once Commit returns. After an exception it is dropped too,
-				// so a value that cannot be set does not block the queue.
-				requested.Remove(pe);
 			}
 			catch ( Exception e )
 			{
-				requested.Remove(pe);
 				trans.RollBack();
 				pe.SetError(e.Message);
+			}
+			finally
+			{
+				// A request is removed once Commit returns. After an exception it is dropped too,
+				// so a value that cannot be set does not block the queue.
+				requested.Remove(pe);
 			}
 		}
 	}

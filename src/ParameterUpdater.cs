@@ -115,16 +115,18 @@ namespace ParameterSliders
 				UIDocument uiDoc = new UIDocument(doc);
 				uiDoc.RefreshActiveView();
 				trans.Commit();
+			}
+			catch ( Exception e )
+			{
+				trans.RollBack();
+				pe.SetError(e.Message);
+			}
+			finally
+			{
 				// A rollback chosen by FailureProc makes Commit return instead of throw, so that
 				// request is removed too. After an exception the value is dropped as well, so it
 				// does not block the queue.
 				requested.Remove(pe);
-			}
-			catch ( Exception e )
-			{
-				requested.Remove(pe);
-				trans.RollBack();
-				pe.SetError(e.Message);
 			}
 		}
 	}
